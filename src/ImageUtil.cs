@@ -217,9 +217,7 @@ public static class ImageUtil
                     textPosition = new System.Windows.Point(src.Width - ftTextWidth - mWidth, mHeight);
                     break;
                 case 3://3→左下
-                    // The bottom-left anchor uses a fixed x of 10 instead of mWidth, unlike the
-                    // top-left anchor.
-                    textPosition = new System.Windows.Point(10, (src.Height - ftTextHeight - mHeight));
+                    textPosition = new System.Windows.Point(mWidth, (src.Height - ftTextHeight - mHeight));
                     break;
                 case 4://4→下
                     textPosition = new System.Windows.Point(src.Width / 2 - ftTextWidth / 2, (src.Height - ftTextHeight - mHeight));

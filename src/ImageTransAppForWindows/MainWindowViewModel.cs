@@ -45,7 +45,8 @@ namespace ImageTransAppForWindows
 
         public MainWindowViewModel()
         {
-
+            // Sets the language flags from the start; the language itself stays as it is.
+            AppLanguage = App.Language;
         }
     }
 }

@@ -1,0 +1,11 @@
+namespace DataTransfer
+{
+    /// <summary>
+    /// コールバックの種類
+    /// </summary>
+    public enum CallBackType
+    {
+        Progress,
+        Result,
+    }
+}

@@ -1,0 +1,15 @@
+using System.IO;
+
+public static class DirectoryUtils
+{
+    /// <summary>
+    /// フォルダが無ければ、親フォルダも含めて作る
+    /// </summary>
+    public static void SafeCreateDirectory(string path)
+    {
+        if (!Directory.Exists(path))
+        {
+            Directory.CreateDirectory(path);
+        }
+    }
+}
