@@ -7,9 +7,7 @@ public static class DirectoryUtils
     /// </summary>
     public static void SafeCreateDirectory(string path)
     {
-        if (!Directory.Exists(path))
-        {
-            Directory.CreateDirectory(path);
-        }
+        // CreateDirectory does nothing when the folder is already there
+        Directory.CreateDirectory(path);
     }
 }

@@ -17,7 +17,7 @@ namespace ImageTransAppForWindows.Models
         private static extern bool SetWindowPlacement(IntPtr hWnd, [In] ref WINDOWPLACEMENT lpwndpl);
 
         [DllImport("user32.dll")]
-        private static extern bool GetWindowPlacement(IntPtr hWnd, out WINDOWPLACEMENT lpwndpl);
+        private static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
 
         public static void Attach(Window window, IWindowSettings settings)
         {
@@ -39,7 +39,9 @@ namespace ImageTransAppForWindows.Models
             // 閉じるときに保存
             window.Closing += (sender, e) =>
             {
-                GetWindowPlacement(new WindowInteropHelper(window).Handle, out WINDOWPLACEMENT placement);
+                // length must be set before the call
+                var placement = new WINDOWPLACEMENT { length = Marshal.SizeOf(typeof(WINDOWPLACEMENT)) };
+                GetWindowPlacement(new WindowInteropHelper(window).Handle, ref placement);
                 settings.Placement = placement;
                 settings.Save();
             };
