@@ -275,7 +275,10 @@ namespace DataTransfer
             {
                 if (mTcpClient != null)
                 {
-                    mTcpClient.GetStream().Close();
+                    if (mTcpClient.Connected)
+                    {
+                        mTcpClient.GetStream().Close();
+                    }
                     mTcpClient.Close();
                 }
             }

@@ -117,7 +117,11 @@ namespace ImageTransAppForWindows
 			{
 				// システム言語のフォント名を設定する。無ければフォントソース
 				var fontNameId = fontFamily.FamilyNames.FirstOrDefault(o => o.Key == systemLang).Value ?? fontFamily.Source;
-				// Add throws if two families share the same display name.
+				// 同じ表示名のフォントが既にあれば最初のものを使う
+				if (FontDictionary.ContainsKey(fontNameId))
+				{
+					continue;
+				}
 				FontDictionary.Add(fontNameId, fontFamily);
 				FontNameList.Add(fontNameId);
 			}
