@@ -19,8 +19,7 @@ namespace DataTransfer
         // コンストラクタも private である必要
         private CmdEnum(string name, byte cmd, int length) : base(name)
         {
-            (byte _cmd, int _length) = (cmd, length);
-            (Cmd, Length) = (_cmd, _length);
+            (Cmd, Length) = (cmd, length);
         }
 
         /// <summary>
@@ -32,7 +31,7 @@ namespace DataTransfer
         {
             // Single throws when no value, or more than one, has this byte; Analyzer swallows that
             // and leaves the command unset.
-            return Values().Cast<CmdEnum>().Single(r => r.Cmd.Equals(value));
+            return Values().Single(r => r.Cmd.Equals(value));
         }
 
         public static readonly CmdEnum PIC_READ_START = new CmdEnum("PIC_READ_START", 0x00, 4);
