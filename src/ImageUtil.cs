@@ -88,7 +88,7 @@ public static class ImageUtil
         // Width and Height are in device-independent units, so the ratio follows the source DPI as
         // well as its pixel count.
         double inputAspectRatio = source.Width / source.Height;
-        double wallpaperAspectRatio = (double)horizontalAspect / (double)verticalAspect;
+        double wallpaperAspectRatio = (double)horizontalAspect / verticalAspect;
 
         //入力アスペクト比と壁紙アスペクト比が異なる場合は黒背景
         if (inputAspectRatio == wallpaperAspectRatio)
@@ -182,21 +182,21 @@ public static class ImageUtil
                                                     System.Globalization.CultureInfo.CreateSpecificCulture("en-us"),//必要時,日本語可の文字表記に
                                                     flowDirection,
                                                     fontWeightAndTypeface,
-                                                    (double)mySettings.FontSize,
+                                                    mySettings.FontSize,
                                                     new SolidColorBrush(StringToColor(mySettings.FontColor)),
                                                     dpi);
             FormattedText ftcolon = new FormattedText(":",
                                                     System.Globalization.CultureInfo.CreateSpecificCulture("en-us"),//必要時,日本語可の文字表記に
                                                     flowDirection,
                                                     fontWeightAndTypeface,
-                                                    (double)mySettings.FontSize,
+                                                    mySettings.FontSize,
                                                     new SolidColorBrush(StringToColor(mySettings.FontColor)),
                                                     dpi);
             FormattedText ftText = new FormattedText(mySettings.Text,
                                                     System.Globalization.CultureInfo.CreateSpecificCulture("en-us"),//必要時,日本語可の文字表記に
                                                     flowDirection,
                                                     fontWeightAndTypeface,
-                                                    (double)mySettings.FontSize,
+                                                    mySettings.FontSize,
                                                     new SolidColorBrush(StringToColor(mySettings.FontColor)), //文字フォントの塗りつぶし色設定
                                                     dpi);
             // This width sets the horizontal placement only; the geometry drawn comes from ftText,
@@ -235,7 +235,7 @@ public static class ImageUtil
 
             Pen pen = new Pen(
                 new SolidColorBrush(StringToColor(mySettings.BorderColor)), //枠のラインの色設定
-                (double)mySettings.BorderSize)
+                mySettings.BorderSize)
             {
                 LineJoin = PenLineJoin.Round
             };

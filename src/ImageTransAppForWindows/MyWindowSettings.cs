@@ -41,10 +41,7 @@ namespace ImageTransAppForWindows
                         serializer.Serialize(writer,Placement);
                         // The bytes are read inside the writer's using block, before the writer is
                         // disposed.
-                        var bytes = stream.ToArray();
-                        string utfString = Encoding.UTF8.GetString(bytes); // マルチバイト対応にするコード
-
-                        App.Settings.WindowSettings = utfString;
+                        App.Settings.WindowSettings = Encoding.UTF8.GetString(stream.ToArray()); // マルチバイト対応にするコード
                     }
                 }
             }

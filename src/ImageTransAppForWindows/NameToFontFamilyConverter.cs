@@ -13,8 +13,7 @@ namespace ImageTransAppForWindows
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            System.Drawing.Font systemFont = System.Drawing.SystemFonts.DefaultFont;
-            FontFamily fontFamily = new FontFamily(systemFont.Name);
+            FontFamily fontFamily = new FontFamily(System.Drawing.SystemFonts.DefaultFont.Name);
             FontFamily font;
             if (value is string && App.FontDictionary.TryGetValue((string)value, out font))
             {
